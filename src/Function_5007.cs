@@ -335,6 +335,9 @@ namespace fae_tool
             // row written below.
             logFile = sn + ".log";
             DataGridView data_grid = form.Get_Grid();
+            data_grid.Columns.Add("Serial Number", "Serial Number");
+            data_grid.Columns.Add("Result", "Result");
+            form.Display_Grid();
 
             form.Update_Info("Dump Infoblock", logFile);
             // The info block is read before any burner is loaded by this method.
