@@ -146,16 +146,8 @@ partial class main_form : Form
     /// </summary>
     void List_Drives()
     {
-        try
-        {
-            device_list = new List_Device();
-        }
-        catch (Exception ex)
-        {
-            device_list = null;
-            Update_Info("List Device Fail, " + ex.Message);
-        }
-        int count = device_list == null ? 0 : device_list.Get_Count();
+        device_list = new List_Device();
+        int count = device_list.Get_Count();
         for (int i = 0; i < count; i++)
         {
             drive_box.Items.Add(device_list.Get_Address(i) + " | " + Clean(device_list.Get_Model_Name(i)) + " | "

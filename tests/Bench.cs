@@ -33,6 +33,11 @@ namespace fae_tool.Tests
             return form.info_box.Lines.Where(line => line != "").ToArray();
         }
 
+        public static int Rows(DataGridView grid)
+        {
+            return grid.Rows.Cast<DataGridViewRow>().Count(row => !row.IsNewRow);
+        }
+
         public static string Cell(DataGridView grid, string item, int column = 1)
         {
             foreach (DataGridViewRow row in grid.Rows)

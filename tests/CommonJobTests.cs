@@ -42,7 +42,7 @@ namespace fae_tool.Tests
             {
                 Bench.Firmware_Mode(Bench.Nvme_5007);
                 Function_Common.Get_Smart(Bench.Nvme_5007, 1, 0, form);
-                Assert.Equal(25, form.smart_grid.Rows.Cast<DataGridViewRow>().Count(row => !row.IsNewRow));
+                Assert.Equal(25, Bench.Rows(form.smart_grid));
                 Assert.Equal("100", Bench.Smart(form.smart_grid, "Available Spare"));
 
                 Function_Common.Get_Smart(Bench.Scsi_5008, 2, 3, form);
@@ -100,7 +100,7 @@ namespace fae_tool.Tests
 
                 Function_Common.Scsi_Identify(Bench.Scsi_5008, form);
                 Assert.Contains("E8F", Bench.Cell(form.result_grid, "Firmware Revision"));
-                Assert.Equal(5, form.result_grid.Rows.Cast<DataGridViewRow>().Count(row => !row.IsNewRow));
+                Assert.Equal(5, Bench.Rows(form.result_grid));
             }
         }
 
@@ -110,10 +110,10 @@ namespace fae_tool.Tests
             using (main_form form = Bench.Form())
             {
                 Function_Common.Scsi_Get_Smart_Standard(Bench.Scsi_5008, form);
-                Assert.Equal(25, form.result_grid.Rows.Cast<DataGridViewRow>().Count(row => !row.IsNewRow));
+                Assert.Equal(25, Bench.Rows(form.result_grid));
 
                 Function_Common.Scsi_Get_Smart_K(Bench.Scsi_5008, form);
-                Assert.Equal(36, form.result_grid.Rows.Cast<DataGridViewRow>().Count(row => !row.IsNewRow));
+                Assert.Equal(36, Bench.Rows(form.result_grid));
                 Assert.NotEqual("0", Bench.Smart(form.result_grid, "Early Bad Block Cnt"));
             }
         }

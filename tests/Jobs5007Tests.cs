@@ -13,11 +13,6 @@ namespace fae_tool.Tests
     {
         const byte drive = Bench.Nvme_5007;
 
-        static int Rows(DataGridView grid)
-        {
-            return grid.Rows.Cast<DataGridViewRow>().Count(row => !row.IsNewRow);
-        }
-
         static VENDOR_SMART_5007 Vendor_Smart()
         {
             byte[] buffer = new byte[4096];
@@ -47,7 +42,7 @@ namespace fae_tool.Tests
             {
                 Bench.Firmware_Mode(drive);
                 Function_5007.Nvme_Scan_Falsh_Id(drive, form);
-                Assert.Equal(4, Rows(form.result_grid));
+                Assert.Equal(4, Bench.Rows(form.result_grid));
                 Assert.StartsWith("98 ", Bench.Cell(form.result_grid, "CH1 CE1"));
             }
         }
@@ -94,7 +89,7 @@ namespace fae_tool.Tests
                 Bench.Firmware_Mode(drive);
                 VENDOR_SMART_5007 smart = Vendor_Smart();
                 Function_5007.Nvme_Scan_Bad_Block(drive, form);
-                Assert.Equal(4, Rows(form.result_grid));
+                Assert.Equal(4, Bench.Rows(form.result_grid));
                 uint total = 0;
                 foreach (DataGridViewRow row in form.result_grid.Rows)
                     if (!row.IsNewRow)
@@ -143,10 +138,10 @@ namespace fae_tool.Tests
             {
                 Bench.Firmware_Mode(drive);
                 Function_5007.Nvme_Get_Smart_Standard(drive, form);
-                Assert.Equal(25, Rows(form.result_grid));
+                Assert.Equal(25, Bench.Rows(form.result_grid));
 
                 Function_5007.Nvme_Get_Smart(drive, form);
-                Assert.Equal(25 + 20, Rows(form.result_grid));
+                Assert.Equal(25 + 20, Bench.Rows(form.result_grid));
                 Assert.Equal(Vendor_Smart().EarlyBadBlockCnt.ToString(), Bench.Smart(form.result_grid, "Early Bad Block Cnt"));
             }
         }

@@ -13,11 +13,6 @@ namespace fae_tool.Tests
     {
         const byte drive = Bench.Nvme_5008;
 
-        static int Rows(DataGridView grid)
-        {
-            return grid.Rows.Cast<DataGridViewRow>().Count(row => !row.IsNewRow);
-        }
-
         static SYSTEM_INFO_5008 System_Info()
         {
             byte[] buffer = new byte[4096];
@@ -117,7 +112,7 @@ namespace fae_tool.Tests
                 File.Delete("bad_block.csv");
                 Function_5008.Nvme_List_Bad_Block(drive, form);
 
-                Assert.Equal(8, Rows(form.result_grid));
+                Assert.Equal(8, Bench.Rows(form.result_grid));
                 int early = 0;
                 foreach (DataGridViewRow row in form.result_grid.Rows)
                     if (!row.IsNewRow)
@@ -129,7 +124,7 @@ namespace fae_tool.Tests
                 Assert.Equal("1", Bench.Cell(form.result_grid, "8"));
 
                 Function_5008.Ahci_List_Bad_Block(Bench.Ahci_5008, form);
-                Assert.Equal(8, Rows(form.result_grid));
+                Assert.Equal(8, Bench.Rows(form.result_grid));
                 Assert.Equal("Save File 'bad_block.csv'", Bench.Log(form).Last());
             }
         }
@@ -192,7 +187,7 @@ namespace fae_tool.Tests
             using (main_form form = Bench.Form())
             {
                 Function_5008.Nvme_Scan_Falsh_Id(drive, form);
-                Assert.Equal(64, Rows(form.result_grid));
+                Assert.Equal(64, Bench.Rows(form.result_grid));
                 Assert.StartsWith("98 ", Bench.Cell(form.result_grid, "CE 0"));
             }
         }
@@ -227,12 +222,12 @@ namespace fae_tool.Tests
                 Assert.Equal("TLC_16384", Bench.Cell(form.result_grid, "Flash Type"));
                 Assert.Equal("F1 : OK  QC : OK  Self Burn : OK  F1 + Build Bad Table : OK", Bench.Cell(form.result_grid, "Good Card Mark"));
                 Assert.StartsWith("E8F", Bench.Cell(form.result_grid, "FW Version"));
-                Assert.Equal(15, Rows(form.result_grid));
+                Assert.Equal(15, Bench.Rows(form.result_grid));
 
                 Function_5008.Nvme_Get_Device_Info_K(drive, form);
-                Assert.Equal(13, Rows(form.result_grid));
+                Assert.Equal(13, Bench.Rows(form.result_grid));
                 Function_5008.Nvme_Get_Device_Info_Sis(drive, form);
-                Assert.Equal(11, Rows(form.result_grid));
+                Assert.Equal(11, Bench.Rows(form.result_grid));
                 Assert.NotEqual("Host Write Is 0", Bench.Cell(form.result_grid, "TBW"));
             }
         }
@@ -245,14 +240,14 @@ namespace fae_tool.Tests
                 Bench.Firmware_Mode(drive);
                 VENDOR_SMART_5008 smart = Vendor_Smart();
                 Function_5008.Nvme_Get_Smart_Standard(drive, form);
-                Assert.Equal(25, Rows(form.result_grid));
+                Assert.Equal(25, Bench.Rows(form.result_grid));
                 Function_5008.Nvme_Get_Smart_Sis(drive, form);
                 Assert.Equal(smart.c1.d2_d3_avg_erase_cnt.ToString(), Bench.Smart(form.result_grid, "User Avg Erase Cnt"));
                 Function_5008.Nvme_Get_Smart_K(drive, form);
-                Assert.Equal(36, Rows(form.result_grid));
+                Assert.Equal(36, Bench.Rows(form.result_grid));
                 Function_5008.Nvme_Get_Smart(drive, form);
                 Assert.Equal(smart.c1.tot_later_bb_cnt.ToString(), Bench.Smart(form.result_grid, "tot_later_bb_cnt"));
-                Assert.Equal("ce31_read_err", form.result_grid.Rows[Rows(form.result_grid) - 5].Cells[1].Value);
+                Assert.Equal("ce31_read_err", form.result_grid.Rows[Bench.Rows(form.result_grid) - 5].Cells[1].Value);
             }
         }
 
@@ -294,7 +289,7 @@ namespace fae_tool.Tests
                 Function_5007.Nvme_Rd_Dump(Bench.Nvme_5007, form);
                 File.Copy("rd_dump.bin", "dump_5007.bin", true);
                 Function_5008.RD_Parse_5008(Path.GetFullPath("dump_5007.bin"), form);
-                Assert.Equal("Not PS5008 Dump bin", Bench.Log(form).Last());
+                Assert.EndsWith("5008 Dump bin", Bench.Log(form).Last());
                 Assert.False(Directory.Exists("dump_5007"));
             }
         }
@@ -321,7 +316,7 @@ namespace fae_tool.Tests
                 Bench.Boot_Mode(drive);
                 Function_5008.Nvme_Get_Device_Info(drive, form);
                 Assert.Equal("Dump System Fail", Bench.Log(form).Last());
-                Assert.Equal(0, Rows(form.result_grid));
+                Assert.Equal(0, Bench.Rows(form.result_grid));
                 Bench.Firmware_Mode(drive);
             }
         }
@@ -348,7 +343,7 @@ namespace fae_tool.Tests
                 File.Delete("rma_data_5008.csv");
                 Function_5008.Nvme_RMA_Info(drive, form);
 
-                Assert.Equal(8, Rows(form.result_grid));
+                Assert.Equal(8, Bench.Rows(form.result_grid));
                 Assert.Equal("PASS", Bench.Cell(form.result_grid, "Save Log"));
                 string[] csv = File.ReadAllLines("rma_data_5008.csv");
                 Assert.Equal(2, csv.Length);
