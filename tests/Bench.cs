@@ -13,7 +13,7 @@ namespace fae_tool.Tests
     /// </summary>
     static class Bench
     {
-        public const byte Nvme_5007 = 0, Nvme_5008 = 1, Ahci_5008 = 2, Scsi_5008 = 3;
+        public const byte Nvme_5007 = 0, Nvme_5008 = 1, Ahci_5008 = 2, Scsi_5008 = 3, Scsi_5007 = 4;
 
         static Bench()
         {

@@ -154,7 +154,7 @@ namespace fae_tool.Tests
             using (main_form form = Bench.Form())
             {
                 string image = Bench.Resource_File("fw_5007.bin", Properties.Resources.fw_5007);
-                Function_5007.Scsi_Dlmc(Bench.Scsi_5008, image, form);
+                Function_5007.Scsi_Dlmc(Bench.Scsi_5007, image, form);
                 Assert.Equal("Firmware Download Success", Bench.Log(form).Last());
 
                 Function_5008.Scsi_Dlmc(Bench.Scsi_5008, Bench.Resource_File("fw_5008.bin", Properties.Resources.fw_5008_15nm_nvme), form);

@@ -5,8 +5,8 @@
  * Function_5008.cs and List_Device.cs call, and fills every buffer in the layouts those callers
  * parse (src/Structures.cs, Pack = 1, little-endian unless noted).
  *
- * The bench: FAE_DRIVES is a comma list of kinds (nvme5007, nvme5008, ahci5008, scsi5008),
- * default "nvme5007,nvme5008,ahci5008,scsi5008"; a drive's address is its place in the list.
+ * The bench: FAE_DRIVES is a comma list of kinds (nvme5007, nvme5008, ahci5008, scsi5008, scsi5007),
+ * default "nvme5007,nvme5008,ahci5008,scsi5008,scsi5007"; a drive's address is its place in the list.
  * Each drive keeps its state in memory while the process runs: running mode (1 boot, 2 burner,
  * 3 firmware, shown in the firmware revision), a programmed burner, a pending firmware image,
  * a long operation and its progress, an erase-count base, the info block, SRAM and registers.
@@ -25,7 +25,7 @@
 #define EXPORT __attribute__((visibility("default")))
 #define MAX_DRIVES 32
 
-enum { K_NONE, K_NVME5007, K_NVME5008, K_AHCI5008, K_SCSI5008 };
+enum { K_NONE, K_NVME5007, K_NVME5008, K_AHCI5008, K_SCSI5008, K_SCSI5007 };
 enum { IF_NVME = 0, IF_AHCI = 2, IF_SCSI = 3, IF_ANY = -1 };
 enum { M_BOOT = 1, M_BURNER = 2, M_FW = 3 };
 /* Mode masks for the checks below. */
@@ -133,10 +133,10 @@ static void build_drive(drive_t *d);
 
 static void bench_init(void)
 {
-    static const char *const names[] = { "", "nvme5007", "nvme5008", "ahci5008", "scsi5008" };
+    static const char *const names[] = { "", "nvme5007", "nvme5008", "ahci5008", "scsi5008", "scsi5007" };
     const char *p = getenv("FAE_DRIVES");
     if (!p || !*p)
-        p = "nvme5007,nvme5008,ahci5008,scsi5008";
+        p = "nvme5007,nvme5008,ahci5008,scsi5008,scsi5007";
     while (g_count < MAX_DRIVES) {       /* every entry takes an address, even an empty one */
         size_t n = strcspn(p, ",");
         const char *q = p;
@@ -144,11 +144,11 @@ static void bench_init(void)
         while (n && (q[n - 1] == ' ' || q[n - 1] == '\t' || q[n - 1] == '\r' || q[n - 1] == '\n')) n--;
         drive_t *d = &g_drive[g_count];
         d->addr = g_count++;
-        for (int k = K_NVME5007; k <= K_SCSI5008; k++)
+        for (int k = K_NVME5007; k <= K_SCSI5007; k++)
             if (n == strlen(names[k]) && !strncmp(q, names[k], n)) {
                 d->kind = k;
-                d->ctrl = k == K_NVME5007 ? 1 : 2;
-                d->iface = k == K_AHCI5008 ? IF_AHCI : k == K_SCSI5008 ? IF_SCSI : IF_NVME;
+                d->ctrl = k == K_NVME5007 || k == K_SCSI5007 ? 1 : 2;
+                d->iface = k == K_AHCI5008 ? IF_AHCI : k >= K_SCSI5008 ? IF_SCSI : IF_NVME;
                 build_drive(d);                  /* an unknown kind leaves its address empty */
             }
         p += strcspn(p, ",");
@@ -241,7 +241,7 @@ static void build_drive(drive_t *d)
 static void model(const drive_t *d, char out[41])
 {
     if (d->ctrl == 1) {
-        snprintf(out, 41, "%s", "FAE E7 NVMe SSD 32GB");
+        snprintf(out, 41, "%s", d->iface == IF_SCSI ? "FAE E7 SCSI SSD 32GB" : "FAE E7 NVMe SSD 32GB");
         return;
     }
     for (int i = 0; i < 40; i++)                   /* 5008: the info block's model_num */
