@@ -533,12 +533,9 @@ namespace fae_tool
             sInfoblock.sHwSetting.ubSet_Clk_FlashCore=2;
             Array.Copy(Common.Struct_To_Byte<INFOBLOCK_5007>(sInfoblock), 0, page_buffer, 0, 1024);
             info_block_crc = Get_Infoblock_Crc(page_buffer);
-            
-            // The info block sent to the device is the 1024 bytes right after the FW in the
-            // bundled image. For example, section sizes 0x1000, 0x2000, 0x3000 and an FW of 0x4000
-            // put the FW at 25088 and the info block at 41472.
-            Array.Copy(id_resources_buffer, (dst_offset + boot2_burner_size + boot2_fw_size + burner_size + fw_size), page_buffer, 0, 1024);
 
+            // The info block sent to the device is the one dumped from it, with the two settings
+            // above changed.
             form.Update_Info("Write Info Block", logFile);
             if (Command.Nvme_Write_Info_Block_5007(device, page_buffer) == false)
             {
@@ -578,7 +575,7 @@ namespace fae_tool
                 Thread.Sleep(1000);
             }
             write_buffer = new byte[fw_size];
-            // The FW section is cut from the same bundled image whose info block was just written.
+            // The FW section is cut from the same bundled image whose burner was just loaded.
             Array.Copy(Properties.Resources.fw_5007, dst_offset + boot2_burner_size + boot2_fw_size + burner_size, write_buffer, 0, fw_size);
             form.Update_Info("Firmware Download", logFile);
             if (Command.Firmware_Download(device, 0, write_buffer, fw_size) != 0)

@@ -2483,7 +2483,7 @@ namespace fae_tool
                 Array.Copy(rd_drive_log, 0, all_data, dump_header.drive_offset, dump_header.drive_size);
                 Array.Copy(rd_uart, 0, all_data, dump_header.uart_log_offset, dump_header.uart_log_size);
                 // The file is encrypted and saved only if every read passed. An encryption failure
-                // clears the flag, but the save is still attempted with the output buffer.
+                // clears the flag, and nothing is saved.
                 if (testResult["RD Dump"] == true)
                 {
                     form.Update_Info("Encrypt Data");
@@ -2492,11 +2492,14 @@ namespace fae_tool
                         form.Update_Info("Encrypt Data Fail");
                         testResult["RD Dump"] = false;
                     }
-                    form.Update_Info("Save Bin 'rd_dump.bin'");
-                    if (Common.Byte_To_File("rd_dump.bin", data) == false)
+                    else
                     {
-                        form.Update_Info("Save Bin Fail");
-                        testResult["RD Dump"] = false;
+                        form.Update_Info("Save Bin 'rd_dump.bin'");
+                        if (Common.Byte_To_File("rd_dump.bin", data) == false)
+                        {
+                            form.Update_Info("Save Bin Fail");
+                            testResult["RD Dump"] = false;
+                        }
                     }
                 }
             }

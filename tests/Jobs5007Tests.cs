@@ -55,6 +55,8 @@ namespace fae_tool.Tests
                 Bench.Firmware_Mode(drive);
                 string serial = new List_Device().Get_Serial_Number(0);
                 File.Delete(serial + ".log");
+                byte[] info_before = new byte[1024], info_after = new byte[1024];
+                Assert.True(Command.Nvme_Dump_Infoblock_5007(drive, info_before));
                 Function_5007.Nvme_Flash_Test(drive, Bench.Resource_File("burner_5007.bin", Properties.Resources.fw_5007), form);
 
                 Assert.Equal("Test Result Success", Bench.Cell(form.result_grid, serial));
@@ -63,6 +65,11 @@ namespace fae_tool.Tests
                 Assert.Equal(4, log.Count(line => line.StartsWith("(Phy CH")));
                 Assert.Equal("Test Result Success", log.Last());
                 Assert.Contains("E7F", Bench.Firmware(drive));
+                // The drive keeps its own info block, with chg_set bit 0 and the flash clock set.
+                Assert.True(Command.Nvme_Dump_Infoblock_5007(drive, info_after));
+                info_before[0] |= 0x1;
+                info_before[1] = 2;
+                Assert.Equal(info_before, info_after);
             }
         }
 
