@@ -23,7 +23,7 @@ namespace fae_tool
             // Header sizes are byte-swapped. The FW starts after the 512-byte header plus the
             // boot2 burner, boot2 FW and burner; sizes 0x1000, 0x2000 and 0x3000 put it at byte
             // 25088.
-            header = (BIN_HEADER_5007)Common.Byte_To_Struct<BIN_HEADER_5007>(org_byte);
+            header = Common.Byte_To_Struct<BIN_HEADER_5007>(org_byte);
             dst_offset = 512;
             boot2_burner_size = Common.Endian_Swap(header.boot2_burner_bin_size);
             boot2_fw_size = Common.Endian_Swap(header.boot2_fw_bin_size);
@@ -71,7 +71,7 @@ namespace fae_tool
                 form.Update_Info("Identify Namespace Fail");
                 return;
             }
-            sNameSpace = (ADMIN_IDENTIFY_NAMESPACE)Common.Byte_To_Struct<ADMIN_IDENTIFY_NAMESPACE>(id_buffer);
+            sNameSpace = Common.Byte_To_Struct<ADMIN_IDENTIFY_NAMESPACE>(id_buffer);
             // NSZE is the namespace size in logical blocks, so valid LBAs run from 0 to NSZE - 1.
             if (lba >= sNameSpace.NSZE)
             {
@@ -92,7 +92,7 @@ namespace fae_tool
                 form.Update_Info("Get Block Info Fail");
                 return;
             }
-            sForceBBInfo = (FORCE_BAD_BLOCK_IIFO)Common.Byte_To_Struct<FORCE_BAD_BLOCK_IIFO>(page_buffer);
+            sForceBBInfo = Common.Byte_To_Struct<FORCE_BAD_BLOCK_IIFO>(page_buffer);
             // 0xFFFFFFFF marks an LBA that has no physical cluster address.
             if (sForceBBInfo.pca == 0xFFFFFFFF)
             {
@@ -119,7 +119,7 @@ namespace fae_tool
                 form.Update_Info("Dump System Fail");
                 return;
             }
-            sSystemInfo = (SYSTEM_INFO_5007)Common.Byte_To_Struct<SYSTEM_INFO_5007>(system_buffer);
+            sSystemInfo = Common.Byte_To_Struct<SYSTEM_INFO_5007>(system_buffer);
             form.Update_Info("Decode Device Info");
             DataGridView data_grid = form.Get_Grid();
             data_grid.Columns.Add("Item", "Item");
@@ -156,7 +156,7 @@ namespace fae_tool
             SYSTEM_INFO_5007 sSystemInfo = new SYSTEM_INFO_5007();
             uint Blockxcenumsize, ret;
 
-            sSystemInfo = (SYSTEM_INFO_5007)Common.Byte_To_Struct<SYSTEM_INFO_5007>(system_info);
+            sSystemInfo = Common.Byte_To_Struct<SYSTEM_INFO_5007>(system_info);
             Blockxcenumsize = sSystemInfo.sFlhInfo.sFlashVar.ulBlockSize / 1024 / 1024;
             ret = (uint)sSystemInfo.sFlhInfo.sFlashVar.ubCEPerDev * sSystemInfo.sFlhInfo.sFlashVar.uwBlocksPerCE * Blockxcenumsize;
 
@@ -182,7 +182,7 @@ namespace fae_tool
             SYSTEM_INFO_5007 sSystemInfo = new SYSTEM_INFO_5007();
             string ret = "";
 
-            sSystemInfo = (SYSTEM_INFO_5007)Common.Byte_To_Struct<SYSTEM_INFO_5007>(system_info);
+            sSystemInfo = Common.Byte_To_Struct<SYSTEM_INFO_5007>(system_info);
             if (((sSystemInfo.sFlhInfo.sFlashSup.sSupport.flh_fun_support >> 1) & 0x1) == 1)
             {
                 ret = "Toshiba";
@@ -219,7 +219,7 @@ namespace fae_tool
             SYSTEM_INFO_5007 sSystemInfo = new SYSTEM_INFO_5007();
             string ret = "";
 
-            sSystemInfo = (SYSTEM_INFO_5007)Common.Byte_To_Struct<SYSTEM_INFO_5007>(system_info);
+            sSystemInfo = Common.Byte_To_Struct<SYSTEM_INFO_5007>(system_info);
             if (((sSystemInfo.sFlhInfo.sFlashSup.sSupport.flh_fun_support >> 45) & 0x1) == 1)
             {
                 ret = "SLC";
@@ -329,7 +329,7 @@ namespace fae_tool
                 form.Update_Info("Dump Identify Controller Fail");
                 return;
             }
-            sIDCtrl = (ADMIN_IDENTIFY_CONTROLLER)Common.Byte_To_Struct<ADMIN_IDENTIFY_CONTROLLER>(id_buffer);
+            sIDCtrl = Common.Byte_To_Struct<ADMIN_IDENTIFY_CONTROLLER>(id_buffer);
             sn = new String(sIDCtrl.SN);
             // The serial number from Identify Controller names the log file and keys every grid
             // row written below.
@@ -347,7 +347,7 @@ namespace fae_tool
                 data_grid.Rows.Add(sn, "Dump Infoblock Fail");
                 return;
             }
-            sInfoblock = (INFOBLOCK_5007)Common.Byte_To_Struct<INFOBLOCK_5007>(page_buffer);
+            sInfoblock = Common.Byte_To_Struct<INFOBLOCK_5007>(page_buffer);
             bin_buffer = File.ReadAllBytes(fw_path);
             form.Update_Info("Load Burner", logFile);
             if (Function_Common.Load_Burner_5007(device, bin_buffer, form) == false)
@@ -374,7 +374,7 @@ namespace fae_tool
                     data_grid.Rows.Add(sn, "Get Status Fail");
                     return;
                 }
-                sDevStatus = (DEVICE_STATUS_5007)Common.Byte_To_Struct<DEVICE_STATUS_5007>(status_buffer);
+                sDevStatus = Common.Byte_To_Struct<DEVICE_STATUS_5007>(status_buffer);
                 if (progress != sDevStatus.progress)
                 {
                     form.Update_Info("Progress " + sDevStatus.progress.ToString() + "%", logFile);
@@ -409,7 +409,7 @@ namespace fae_tool
                 data_grid.Rows.Add(sn, "Dump System Fail");
                 return;
             }
-            sSystemInfo = (SYSTEM_INFO_5007)Common.Byte_To_Struct<SYSTEM_INFO_5007>(vendor_smart_buffer);
+            sSystemInfo = Common.Byte_To_Struct<SYSTEM_INFO_5007>(vendor_smart_buffer);
             form.Update_Info("Get Test Detail", logFile);
             // IP 0 channels come from ubChannelPerIp[0] and use the C6 error table, which has
             // separate arrays for channels 0 to 3. A channel index above 3 prints nothing and is
@@ -523,7 +523,7 @@ namespace fae_tool
             // Header sizes are stored in the opposite byte order. After the 512-byte header come
             // the boot2 burner, boot2 FW, burner and FW, and in the bundled image a 1024-byte info
             // block follows the FW.
-            header = (BIN_HEADER_5007)Common.Byte_To_Struct<BIN_HEADER_5007>(id_resources_buffer);
+            header = Common.Byte_To_Struct<BIN_HEADER_5007>(id_resources_buffer);
             dst_offset = 512;
             boot2_burner_size = Common.Endian_Swap(header.boot2_burner_bin_size);
             boot2_fw_size = Common.Endian_Swap(header.boot2_fw_bin_size);
@@ -560,7 +560,7 @@ namespace fae_tool
                     data_grid.Rows.Add(sn, "Get Status Fail");
                     return;
                 }
-                sDevStatus = (DEVICE_STATUS_5007)Common.Byte_To_Struct<DEVICE_STATUS_5007>(status_buffer);
+                sDevStatus = Common.Byte_To_Struct<DEVICE_STATUS_5007>(status_buffer);
                 form.Update_Info("Progress " + sDevStatus.progress.ToString() + "%", logFile);
                 if (sDevStatus.progress == 100 && sDevStatus.status==0)
                 {
@@ -655,7 +655,7 @@ namespace fae_tool
                     form.Update_Info("Get Status Fail");
                     return;
                 }
-                sDevStatus = (DEVICE_STATUS_5007)Common.Byte_To_Struct<DEVICE_STATUS_5007>(status_buffer);
+                sDevStatus = Common.Byte_To_Struct<DEVICE_STATUS_5007>(status_buffer);
                 // Completion means progress reached 100. Status is not checked.
                 if (sDevStatus.progress == 100)
                 {
@@ -695,7 +695,7 @@ namespace fae_tool
                 form.Update_Info("Dump System Fail");
                 return;
             }
-            sSystemInfo = (SYSTEM_INFO_5007)Common.Byte_To_Struct<SYSTEM_INFO_5007>(system_buffer);
+            sSystemInfo = Common.Byte_To_Struct<SYSTEM_INFO_5007>(system_buffer);
             // The scan loops over ubChannelPerDev channels, with ubCEPerChannel CEs in each.
             ch_num = sSystemInfo.sFlhInfo.sFlashVar.ubChannelPerDev;
             ce_num = sSystemInfo.sFlhInfo.sFlashVar.ubCEPerChannel;
@@ -725,7 +725,7 @@ namespace fae_tool
                             form.Update_Info("Get Status Fail");
                             return;
                         }
-                        sDevStatus = (DEVICE_STATUS_5007)Common.Byte_To_Struct<DEVICE_STATUS_5007>(status_buffer);
+                        sDevStatus = Common.Byte_To_Struct<DEVICE_STATUS_5007>(status_buffer);
                         if (sDevStatus.progress == 100)
                         {
                             break;
@@ -773,7 +773,7 @@ namespace fae_tool
                 form.Update_Info("Dump System Info Fail");
                 return;
             }
-            sSystemInfo = (SYSTEM_INFO_5007)Common.Byte_To_Struct<SYSTEM_INFO_5007>(system_buffer);
+            sSystemInfo = Common.Byte_To_Struct<SYSTEM_INFO_5007>(system_buffer);
             ch_num = sSystemInfo.sFlhInfo.sFlashVar.ubChannelPerDev;
             ce_num = sSystemInfo.sFlhInfo.sFlashVar.ubCEPerChannel;
             block_num = sSystemInfo.sFlhInfo.sFlashVar.uwBlocksPerCE;
@@ -862,7 +862,7 @@ namespace fae_tool
                 form.Update_Info("Dump Standard SMART Fail");
                 return;
             }
-            sStandardSmart = (STANDARD_SMART)Common.Byte_To_Struct<STANDARD_SMART>(standard_smart_buffer);
+            sStandardSmart = Common.Byte_To_Struct<STANDARD_SMART>(standard_smart_buffer);
             form.Update_Info("Decode SMART");
             DataGridView data_grid = form.Get_Grid();
             data_grid.Columns.Add("Id", "Id");
@@ -901,28 +901,28 @@ namespace fae_tool
                 form.Update_Info("Dump System Info Fail");
                 return;
             }
-            sSystemInfo = (SYSTEM_INFO_5007)Common.Byte_To_Struct<SYSTEM_INFO_5007>(id_resources_buffer);
+            sSystemInfo = Common.Byte_To_Struct<SYSTEM_INFO_5007>(id_resources_buffer);
             form.Update_Info("Dump Standard SMART");
             if (Command.Get_Standard_Smart(device, 0, standard_smart_buffer) != 0)
             {
                 form.Update_Info("Dump Standard SMART Fail");
                 return;
             }
-            sStandardSmart = (STANDARD_SMART)Common.Byte_To_Struct<STANDARD_SMART>(standard_smart_buffer);
+            sStandardSmart = Common.Byte_To_Struct<STANDARD_SMART>(standard_smart_buffer);
             form.Update_Info("Dump Vendor SMART");
             if (Command.Nvme_Dump_Vendor_Smart_5007(device, vendor_smart_buffer) == false)
             {
                 form.Update_Info("Dump Vendor SMART Fail");
                 return;
             }
-            sVendorSmart = (VENDOR_SMART_5007)Common.Byte_To_Struct<VENDOR_SMART_5007>(vendor_smart_buffer);
+            sVendorSmart = Common.Byte_To_Struct<VENDOR_SMART_5007>(vendor_smart_buffer);
             form.Update_Info("Dump Variable Table");
             if (Command.Nvme_Dump_Variable_Table_5007(device, variable_table_buffer) == false)
             {
                 form.Update_Info("Dump Variable Table Fail");
                 return;
             }
-            sVariableTable = (VARIABLE_TABLE)Common.Byte_To_Struct<VARIABLE_TABLE>(variable_table_buffer);
+            sVariableTable = Common.Byte_To_Struct<VARIABLE_TABLE>(variable_table_buffer);
             form.Update_Info("Decode SMART");
             DataGridView data_grid = form.Get_Grid();
             data_grid.Columns.Add("Id", "Id");
@@ -1023,14 +1023,14 @@ namespace fae_tool
                 form.Update_Info("Dump System Info Fail");
                 return;
             }
-            sSystemInfo = (SYSTEM_INFO_5007)Common.Byte_To_Struct<SYSTEM_INFO_5007>(system_buffer);
+            sSystemInfo = Common.Byte_To_Struct<SYSTEM_INFO_5007>(system_buffer);
             form.Update_Info("Dump Identify Controller");
             if (Command.Identify_Controller(device, 0, id_buffer) != 0)
             {
                 form.Update_Info("Dump Identify Controller Fail");
                 return;
             }
-            sIDCtrl = (ADMIN_IDENTIFY_CONTROLLER)Common.Byte_To_Struct<ADMIN_IDENTIFY_CONTROLLER>(id_buffer);
+            sIDCtrl = Common.Byte_To_Struct<ADMIN_IDENTIFY_CONTROLLER>(id_buffer);
             form.Update_Info("Dump Identify Namespace");
             if (Command.Identify_Namespace(device, 0, id_ns_buffer) != 0)
             {

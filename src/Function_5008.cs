@@ -98,7 +98,7 @@ namespace fae_tool
                     UInt32 data_32 = ((UInt32)(infoblock[ptr_crc+j+3]) << 24) | ((UInt32)(infoblock[ptr_crc+j+2]) << 16) | ((UInt32)(infoblock[ptr_crc+j+1]) << 8) | (infoblock[ptr_crc+j]);
                     data[j/4] = data_32;
                 }
-                crc = Command.Calculate_Crc((UInt32[])data, (UInt32)128, crc);
+                crc = Command.Calculate_Crc(data, 128, crc);
             }
             return crc;
         }
@@ -140,7 +140,7 @@ namespace fae_tool
                 form.Update_Info("Pattern : 0000");
                 for (int i = 0; i < 512; i++)
                 {
-                    data[i] = (byte)0;
+                    data[i] = 0;
                 }
             }
             else if (pattern_mode == 2)
@@ -148,7 +148,7 @@ namespace fae_tool
                 form.Update_Info("Pattern : FFFF");
                 for (int i = 0; i < 512; i++)
                 {
-                    data[i] = (byte)0xFF;
+                    data[i] = 0xFF;
                 }
             }
             else if (pattern_mode == 3)
@@ -156,8 +156,8 @@ namespace fae_tool
                 form.Update_Info("Pattern : 00FF");
                 for (int i = 0; i < 256; i++)
                 {
-                    data[i * 2] = (byte)0;
-                    data[i * 2 + 1] = (byte)255;
+                    data[i * 2] = 0;
+                    data[i * 2 + 1] = 255;
                 }
             }
             else if (pattern_mode == 4)
@@ -165,8 +165,8 @@ namespace fae_tool
                 form.Update_Info("Pattern : 55AA");
                 for (int i = 0; i < 256; i++)
                 {
-                    data[i * 2] = (byte)85;
-                    data[i * 2 + 1] = (byte)170;
+                    data[i * 2] = 85;
+                    data[i * 2 + 1] = 170;
                 }
             }
            
@@ -234,7 +234,7 @@ namespace fae_tool
                 form.Update_Info("Pattern : 0000");
                 for (int i = 0; i < 512; i++)
                 {
-                    data[i] = (byte)0;
+                    data[i] = 0;
                 }
             }
             else if (pattern_mode == 2)
@@ -242,7 +242,7 @@ namespace fae_tool
                 form.Update_Info("Pattern : FFFF");
                 for (int i = 0; i < 512; i++)
                 {
-                    data[i] = (byte)0xFF;
+                    data[i] = 0xFF;
                 }
             }
             else if (pattern_mode == 3)
@@ -250,8 +250,8 @@ namespace fae_tool
                 form.Update_Info("Pattern : 00FF");
                 for (int i = 0; i < 256; i++)
                 {
-                    data[i * 2] = (byte)0;
-                    data[i * 2 + 1] = (byte)255;
+                    data[i * 2] = 0;
+                    data[i * 2 + 1] = 255;
                 }
             }
             else if (pattern_mode == 4)
@@ -259,8 +259,8 @@ namespace fae_tool
                 form.Update_Info("Pattern : 55AA");
                 for (int i = 0; i < 256; i++)
                 {
-                    data[i * 2] = (byte)85;
-                    data[i * 2 + 1] = (byte)170;
+                    data[i * 2] = 85;
+                    data[i * 2 + 1] = 170;
                 }
 
             }
@@ -372,7 +372,7 @@ namespace fae_tool
             Array.Copy(all_bin, burner_bin_addr, burner_bin, 0, burner_bin_size);
 
             form.Update_Info("Program Burner");
-            if (Command.Nvme_Isp_Program_Burner_5007(device, (byte)1, burner_bin_size, burner_bin) == false)
+            if (Command.Nvme_Isp_Program_Burner_5007(device, 1, burner_bin_size, burner_bin) == false)
             {
                 form.Update_Info("Isp Program Burner Fail");
                 return false;
@@ -625,12 +625,12 @@ namespace fae_tool
                     // record is shown, so summary records are read in order of enabled CEs.
                     for (UInt32 temp = 0; temp < 64; temp++)
                     {
-                        if (((chip_en >> (Int32)temp) & (UInt64)0x01) != 0)
+                        if (((chip_en >> (Int32)temp) & 0x01) != 0)
                         {
                             // Maps the physical bit index to the logical CE number as index / 8 +
                             // (index % 8) * 4. For example, bit 9 gives 1 + 4 = 5, and bit 2 gives
                             // 0 + 8 = 8.
-                            ce = ((Int32)temp / (Int32)8) + ((Int32)temp % (Int32)8) * 4;
+                            ce = ((Int32)temp / 8) + ((Int32)temp % 8) * 4;
                             
                             // Each summary record holds four little-endian 16-bit counts: early,
                             // read, program and erase.
@@ -749,11 +749,11 @@ namespace fae_tool
                 {
                     for (UInt32 temp = 0; temp < 64; temp++)
                     {
-                        if (((chip_en >> (Int32)temp) & (UInt64)0x01) != 0)
+                        if (((chip_en >> (Int32)temp) & 0x01) != 0)
                         {
                             // Physical bit to logical CE: index / 8 + (index % 8) * 4. For
                             // example, bit 17 gives 2 + 4 = 6.
-                            ce = ((Int32)temp / (Int32)8) + ((Int32)temp % (Int32)8) * 4;
+                            ce = ((Int32)temp / 8) + ((Int32)temp % 8) * 4;
 
                             early = rd_list_bad_block[cnt * 8] + (rd_list_bad_block[cnt * 8 + 1] << 8);
                             read = rd_list_bad_block[cnt * 8 + 2] + (rd_list_bad_block[cnt * 8 + 3] << 8);
@@ -1333,7 +1333,7 @@ namespace fae_tool
                 grid.Rows.Add("WAF", waf.ToString("0.0000"));
                 // TBW estimate = capacity in MB * spec * WLE / 1024 / 1024 / WAF, giving TB. For
                 // example, 953,869 MB, 3000, 0.9 and 3.0 give about 819.
-                double tbw =(double)( (ssd * spec*wle)/1024/1024/waf);
+                double tbw = (ssd * spec*wle)/1024/1024/waf;
                 grid.Rows.Add("TBW", tbw.ToString("0"));
             }
             if (system_info.system_sta_log.write_protect == 0)
@@ -1513,7 +1513,7 @@ namespace fae_tool
             {
                 double waf = (double)(vendor_smart.c1.tot_d2_d3_erase_cnt * vb_size * 1024 * 1024) / host;
                 grid.Rows.Add("WAF", waf.ToString("0.0000"));
-                double tbw = (double)((ssd * spec * wle) / 1024 / 1024 / waf);
+                double tbw = (ssd * spec * wle) / 1024 / 1024 / waf;
                 grid.Rows.Add("TBW", tbw.ToString("0"));
             }
             if (system_info.system_sta_log.write_protect == 0)
@@ -1653,7 +1653,7 @@ namespace fae_tool
             {
                 double waf = (double)(vendor_smart.c1.tot_d2_d3_erase_cnt * vb_size * 1024 * 1024) / host;
                 grid.Rows.Add("WAF", waf.ToString("0.0000"));
-                double tbw = (double)((ssd * spec * wle) / 1024 / 1024 / waf);
+                double tbw = (ssd * spec * wle) / 1024 / 1024 / waf;
                 grid.Rows.Add("TBW", tbw.ToString("0"));
             }
             if (system_info.system_sta_log.write_protect == 0)
