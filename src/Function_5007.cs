@@ -154,11 +154,11 @@ namespace fae_tool
         private static uint Get_Physical_Size(byte[] system_info)
         {
             SYSTEM_INFO_5007 sSystemInfo = new SYSTEM_INFO_5007();
-            uint Blockxcenumsize, ret;
+            uint block_size_mb, ret;
 
             sSystemInfo = Common.Byte_To_Struct<SYSTEM_INFO_5007>(system_info);
-            Blockxcenumsize = sSystemInfo.sFlhInfo.sFlashVar.ulBlockSize / 1024 / 1024;
-            ret = (uint)sSystemInfo.sFlhInfo.sFlashVar.ubCEPerDev * sSystemInfo.sFlhInfo.sFlashVar.uwBlocksPerCE * Blockxcenumsize;
+            block_size_mb = sSystemInfo.sFlhInfo.sFlashVar.ulBlockSize / 1024 / 1024;
+            ret = (uint)sSystemInfo.sFlhInfo.sFlashVar.ubCEPerDev * sSystemInfo.sFlhInfo.sFlashVar.uwBlocksPerCE * block_size_mb;
 
             // Snaps to 2^(i+1) MB for i from 0 to 20 when within ±20%. For example, 1000 becomes
             // 1024, whose window is 819.2 to 1228.8. Values between windows, such as 1400, stay as
@@ -298,7 +298,7 @@ namespace fae_tool
         public static void Nvme_Flash_Test(byte device, String fw_path, PARENT form)
         {
             byte[] page_buffer = new byte[1024];
-            byte[] vendor_smart_buffer = new byte[8192];
+            byte[] system_buffer = new byte[8192];
             byte[] id_buffer = new byte[4096];
             byte[] bin_buffer;
             byte[] write_buffer;
@@ -403,13 +403,13 @@ namespace fae_tool
                 Thread.Sleep(3000);
             }
             form.Update_Info("Dump System Info", logFile);
-            if (Command.Nvme_Dump_System_Info_5007(device, vendor_smart_buffer) == false)
+            if (Command.Nvme_Dump_System_Info_5007(device, system_buffer) == false)
             {
                 form.Update_Info("Dump System Fail", logFile);
                 data_grid.Rows.Add(sn, "Dump System Fail");
                 return;
             }
-            sSystemInfo = Common.Byte_To_Struct<SYSTEM_INFO_5007>(vendor_smart_buffer);
+            sSystemInfo = Common.Byte_To_Struct<SYSTEM_INFO_5007>(system_buffer);
             form.Update_Info("Get Test Detail", logFile);
             // IP 0 channels come from ubChannelPerIp[0] and use the C6 error table, which has
             // separate arrays for channels 0 to 3. A channel index above 3 prints nothing and is
@@ -882,7 +882,7 @@ namespace fae_tool
             byte[] standard_smart_buffer = new byte[4096];
             byte[] vendor_smart_buffer = new byte[4096];
             byte[] variable_table_buffer = new byte[6144];
-            byte[] id_resources_buffer = new byte[8192];
+            byte[] system_buffer = new byte[8192];
             SYSTEM_INFO_5007 sSystemInfo = new SYSTEM_INFO_5007();
             STANDARD_SMART sStandardSmart = new STANDARD_SMART();
             VENDOR_SMART_5007 sVendorSmart = new VENDOR_SMART_5007();
@@ -896,12 +896,12 @@ namespace fae_tool
             }
             form.Update_Info("Dump System Info");
             // System info is needed only for uwBlocksPerUnit in the second 2C row.
-            if (Command.Nvme_Dump_System_Info_5007(device, id_resources_buffer) == false)
+            if (Command.Nvme_Dump_System_Info_5007(device, system_buffer) == false)
             {
                 form.Update_Info("Dump System Info Fail");
                 return;
             }
-            sSystemInfo = Common.Byte_To_Struct<SYSTEM_INFO_5007>(id_resources_buffer);
+            sSystemInfo = Common.Byte_To_Struct<SYSTEM_INFO_5007>(system_buffer);
             form.Update_Info("Dump Standard SMART");
             if (Command.Get_Standard_Smart(device, 0, standard_smart_buffer) != 0)
             {

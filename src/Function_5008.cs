@@ -616,21 +616,21 @@ namespace fae_tool
             UInt64 chip_en = system_info.flash_conf.ce_bit_map;            
             string filePath = "bad_block.csv";
             int index;
-            UInt32 tmp;
+            UInt32 record;
             try
             {
                 using (StreamWriter writer = new StreamWriter(filePath, false))
                 {
                     // Walks all 64 bits of the CE bitmap. cnt advances only for enabled CEs whose
                     // record is shown, so summary records are read in order of enabled CEs.
-                    for (UInt32 temp = 0; temp < 64; temp++)
+                    for (UInt32 physical_ce = 0; physical_ce < 64; physical_ce++)
                     {
-                        if (((chip_en >> (Int32)temp) & 0x01) != 0)
+                        if (((chip_en >> (Int32)physical_ce) & 0x01) != 0)
                         {
                             // Maps the physical bit index to the logical CE number as index / 8 +
                             // (index % 8) * 4. For example, bit 9 gives 1 + 4 = 5, and bit 2 gives
                             // 0 + 8 = 8.
-                            ce = ((Int32)temp / 8) + ((Int32)temp % 8) * 4;
+                            ce = ((Int32)physical_ce / 8) + ((Int32)physical_ce % 8) * 4;
                             
                             // Each summary record holds four little-endian 16-bit counts: early,
                             // read, program and erase.
@@ -644,12 +644,12 @@ namespace fae_tool
                             // record.
                             if (early != 0xFFFF)
                             {
-                                grid.Rows.Add(temp, ce, early, read, program, erase);
+                                grid.Rows.Add(physical_ce, ce, early, read, program, erase);
                                 // The column header is written again before every CE's block, so
                                 // the CSV has one header line per listed CE, not only one at the
                                 // top.
                                 writer.WriteLine("Physical CE, Logical CE, Early, Read, Program, Erase");
-                                writer.WriteLine(temp.ToString() + ", " + ce.ToString() + ", " + early.ToString() + ", " + read.ToString() + ", " + program.ToString() + ", " + erase.ToString());
+                                writer.WriteLine(physical_ce.ToString() + ", " + ce.ToString() + ", " + early.ToString() + ", " + read.ToString() + ", " + program.ToString() + ", " + erase.ToString());
                                 // The whole entry list is scanned once for every listed CE, so the
                                 // cost is CEs times bad blocks.
                                 for (i = 0; i < bad_blk_count; i++)
@@ -659,17 +659,17 @@ namespace fae_tool
                                     // kind. Kinds 240 to 243 put the index in the Early, Read,
                                     // Program or Erase column. Other kind values are not written.
                                     index = rd_list_bad_block[512+i * 4] + (rd_list_bad_block[512 + i * 4+1] << 8);
-                                    tmp = rd_list_bad_block[512 + i * 4 + 2];
-                                    if (tmp == cnt)
+                                    record = rd_list_bad_block[512 + i * 4 + 2];
+                                    if (record == cnt)
                                     {
                                         if (rd_list_bad_block[512+i * 4 + 3] == 240)                                       
-                                            writer.WriteLine(temp.ToString() +", "+ ce.ToString() +", "+ "0x"+index.ToString("X4")+", , , ");                                                                                   
+                                            writer.WriteLine(physical_ce.ToString() +", "+ ce.ToString() +", "+ "0x"+index.ToString("X4")+", , , ");                                                                                   
                                         else if (rd_list_bad_block[512 + i * 4 + 3] == 241)
-                                            writer.WriteLine(temp.ToString() + ", " + ce.ToString() + ", " +  ", "+"0x"+ index.ToString("X4") +", , " );
+                                            writer.WriteLine(physical_ce.ToString() + ", " + ce.ToString() + ", " +  ", "+"0x"+ index.ToString("X4") +", , " );
                                         else if (rd_list_bad_block[512 + i * 4 + 3] == 242)
-                                            writer.WriteLine(temp.ToString() + ", " + ce.ToString() + ", " + ", , " + "0x"+ index.ToString("X4") +", ");
+                                            writer.WriteLine(physical_ce.ToString() + ", " + ce.ToString() + ", " + ", , " + "0x"+ index.ToString("X4") +", ");
                                         else if (rd_list_bad_block[512 + i * 4 + 3] == 243)
-                                            writer.WriteLine(temp.ToString() + ", " + ce.ToString() + ", " + ", , , " +"0x"+ index.ToString("X4") );
+                                            writer.WriteLine(physical_ce.ToString() + ", " + ce.ToString() + ", " + ", , , " +"0x"+ index.ToString("X4") );
                                     
                                     }
                                 }
@@ -742,18 +742,18 @@ namespace fae_tool
             UInt64 chip_en = system_info.flash_conf.ce_bit_map;
             string filePath = "bad_block.csv";
             int index;
-            UInt32 tmp;
+            UInt32 record;
             try
             {
                 using (StreamWriter writer = new StreamWriter(filePath, false))
                 {
-                    for (UInt32 temp = 0; temp < 64; temp++)
+                    for (UInt32 physical_ce = 0; physical_ce < 64; physical_ce++)
                     {
-                        if (((chip_en >> (Int32)temp) & 0x01) != 0)
+                        if (((chip_en >> (Int32)physical_ce) & 0x01) != 0)
                         {
                             // Physical bit to logical CE: index / 8 + (index % 8) * 4. For
                             // example, bit 17 gives 2 + 4 = 6.
-                            ce = ((Int32)temp / 8) + ((Int32)temp % 8) * 4;
+                            ce = ((Int32)physical_ce / 8) + ((Int32)physical_ce % 8) * 4;
 
                             early = rd_list_bad_block[cnt * 8] + (rd_list_bad_block[cnt * 8 + 1] << 8);
                             read = rd_list_bad_block[cnt * 8 + 2] + (rd_list_bad_block[cnt * 8 + 3] << 8);
@@ -764,26 +764,26 @@ namespace fae_tool
                             // for the next enabled CE.
                             if (early != 0xFFFF)
                             {
-                                grid.Rows.Add(temp, ce, early, read, program, erase);
+                                grid.Rows.Add(physical_ce, ce, early, read, program, erase);
                                 writer.WriteLine("Physical CE, Logical CE, Early, Read, Program, Erase");
-                                writer.WriteLine(temp.ToString() + ", " + ce.ToString() + ", " + early.ToString() + ", " + read.ToString() + ", " + program.ToString() + ", " + erase.ToString());
+                                writer.WriteLine(physical_ce.ToString() + ", " + ce.ToString() + ", " + early.ToString() + ", " + read.ToString() + ", " + program.ToString() + ", " + erase.ToString());
                                 for (i = 0; i < bad_blk_count; i++)
                                 {
                                     index = rd_list_bad_block[512 + i * 4] + (rd_list_bad_block[512 + i * 4 + 1] << 8);
-                                    tmp = rd_list_bad_block[512 + i * 4 + 2];
-                                    if (tmp == cnt)
+                                    record = rd_list_bad_block[512 + i * 4 + 2];
+                                    if (record == cnt)
                                     {
                                         // Kind bytes 240 to 243 select the Early, Read, Program or
                                         // Erase column for the block index. Other kinds produce no
                                         // line.
                                         if (rd_list_bad_block[512 + i * 4 + 3] == 240)
-                                            writer.WriteLine(temp.ToString() + ", " + ce.ToString() + ", " + "0x" + index.ToString("X4") + ", , , ");
+                                            writer.WriteLine(physical_ce.ToString() + ", " + ce.ToString() + ", " + "0x" + index.ToString("X4") + ", , , ");
                                         else if (rd_list_bad_block[512 + i * 4 + 3] == 241)
-                                            writer.WriteLine(temp.ToString() + ", " + ce.ToString() + ", " + ", " + "0x" + index.ToString("X4") + ", , ");
+                                            writer.WriteLine(physical_ce.ToString() + ", " + ce.ToString() + ", " + ", " + "0x" + index.ToString("X4") + ", , ");
                                         else if (rd_list_bad_block[512 + i * 4 + 3] == 242)
-                                            writer.WriteLine(temp.ToString() + ", " + ce.ToString() + ", " + ", , " + "0x" + index.ToString("X4") + ", ");
+                                            writer.WriteLine(physical_ce.ToString() + ", " + ce.ToString() + ", " + ", , " + "0x" + index.ToString("X4") + ", ");
                                         else if (rd_list_bad_block[512 + i * 4 + 3] == 243)
-                                            writer.WriteLine(temp.ToString() + ", " + ce.ToString() + ", " + ", , , " + "0x" + index.ToString("X4"));
+                                            writer.WriteLine(physical_ce.ToString() + ", " + ce.ToString() + ", " + ", , , " + "0x" + index.ToString("X4"));
 
                                     }
                                 }
@@ -877,20 +877,20 @@ namespace fae_tool
                     writer.WriteLine("Block Number, Erase Count");
                     // total_vb entries of 4 bytes each are read, so the buffer must hold at least
                     // total_vb * 4 bytes.
-                    for (Int32 temp = 0; temp < system_info.flash_set.total_vb; temp++)
+                    for (Int32 block = 0; block < system_info.flash_set.total_vb; block++)
                     {
-                        data = rd_erase_count[temp * 4] + ((UInt32)(rd_erase_count[temp * 4 + 1]) << 8) + ((UInt32)(rd_erase_count[temp * 4 + 2]) << 16) + ((UInt32)(rd_erase_count[temp * 4 + 3]) << 24);
+                        data = rd_erase_count[block * 4] + ((UInt32)(rd_erase_count[block * 4 + 1]) << 8) + ((UInt32)(rd_erase_count[block * 4 + 2]) << 16) + ((UInt32)(rd_erase_count[block * 4 + 3]) << 24);
                         // 0xFFFFFFFF marks a bad block. It is written as text in the CSV and
                         // plotted at -1, so bad blocks show below all real counts.
                         if (data == 0xFFFFFFFF)
                         {
-                            writer.WriteLine(temp.ToString() + ", bad block");
-                            series1.Points.AddXY((double)temp, (double)-1);
+                            writer.WriteLine(block.ToString() + ", bad block");
+                            series1.Points.AddXY((double)block, (double)-1);
                         }
                         else
                         {
-                            writer.WriteLine(temp.ToString() + ", " + data.ToString());
-                            series1.Points.AddXY((double)temp, (double)data);
+                            writer.WriteLine(block.ToString() + ", " + data.ToString());
+                            series1.Points.AddXY((double)block, (double)data);
                         }
                     }
                 }
@@ -2323,7 +2323,7 @@ namespace fae_tool
         /// </summary>
         public static void Nvme_RMA_Info(byte device, main_form form)
         {
-            string model_name="";
+            string field="";
             byte[] rd_system_info = new byte[4096];
             byte[] rd_standard_smart = new byte[4096];
             byte[] rd_vendor_smart = new byte[4096];
@@ -2557,14 +2557,14 @@ namespace fae_tool
                 // Model, serial and firmware strings are taken from the fixed-width char fields,
                 // including any padding they hold. Commas inside them are not escaped, so such a
                 // value would split across CSV columns.
-                model_name = new string(id_controller.MN);
-                rma_file_data = rma_file_data + model_name + ", ";
-                model_name = new string(id_controller.SN);
-                rma_file_data = rma_file_data + model_name + ", ";
-                model_name = new string(id_controller.FR);
-                rma_file_data = rma_file_data + model_name + ", ";
-                model_name = new string(system_info.controller_ic_version);
-                rma_file_data = rma_file_data + model_name + ", ";
+                field = new string(id_controller.MN);
+                rma_file_data = rma_file_data + field + ", ";
+                field = new string(id_controller.SN);
+                rma_file_data = rma_file_data + field + ", ";
+                field = new string(id_controller.FR);
+                rma_file_data = rma_file_data + field + ", ";
+                field = new string(system_info.controller_ic_version);
+                rma_file_data = rma_file_data + field + ", ";
                 // The LBA size is 2^LBADS for the active format. For example, LBADS 9 gives 512
                 // bytes per LBA.
                 UInt64 format = ((UInt64)0x02) << (id_name_space.LBAFx[id_name_space.FLBAS & 0x0f].LBADS - 1);
@@ -2585,14 +2585,14 @@ namespace fae_tool
                 }
                 rma_file_data = rma_file_data + phy_size.ToString() + " MB, ";
                 if (system_info.flash_conf.bit_per_die == 1)
-                    model_name= "SLC";
+                    field= "SLC";
                 else if (system_info.flash_conf.bit_per_die == 2)
-                    model_name = "MLC";
+                    field = "MLC";
                 else if (system_info.flash_conf.bit_per_die == 3)
-                    model_name = "TLC";
+                    field = "TLC";
                 else if (system_info.flash_conf.bit_per_die == 19)
-                    model_name = "HP_TLC";
-                rma_file_data = rma_file_data + model_name + "_" + system_info.flash_conf.page_size.ToString()+", ";
+                    field = "HP_TLC";
+                rma_file_data = rma_file_data + field + "_" + system_info.flash_conf.page_size.ToString()+", ";
                 rma_file_data = rma_file_data + system_info.flash_conf.channel_number.ToString()+", ";
                 rma_file_data = rma_file_data + system_info.flash_conf.ce_number.ToString()+", ";
                 form.Update_Info("Scan Flash ID");
@@ -2606,40 +2606,40 @@ namespace fae_tool
                 // Only the first 8 bytes of the ID buffer, the first CE, go into the record.
                 rma_file_data = rma_file_data + rd_flash_id[0].ToString("X2") + " " + rd_flash_id[1].ToString("X2") + " " + rd_flash_id[2].ToString("X2") + " " + rd_flash_id[3].ToString("X2") + " " + rd_flash_id[4].ToString("X2") + " " + rd_flash_id[5].ToString("X2") + " " + rd_flash_id[6].ToString("X2") + " " + rd_flash_id[7].ToString("X2") + ", ";
                 if (system_info.flash_conf.flash_maker == 152)
-                    model_name= "TOSHIBA";
+                    field= "TOSHIBA";
                 else if (system_info.flash_conf.flash_maker == 44)
-                    model_name = "MICRON";
+                    field = "MICRON";
                 else if (system_info.flash_conf.flash_maker == 137)
-                    model_name = "INTEL";
+                    field = "INTEL";
                 else if (system_info.flash_conf.flash_maker == 173)
-                    model_name = "HYNIX";
+                    field = "HYNIX";
                 else if (system_info.flash_conf.flash_maker == 236)
-                    model_name = "SAMSUNG";
-                rma_file_data = rma_file_data + model_name+", ";
+                    field = "SAMSUNG";
+                rma_file_data = rma_file_data + field+", ";
                 rma_file_data = rma_file_data + system_info.system_set.ddr_total_size.ToString() + " MB, ";
                 if (system_info.system_sta_log.write_protect == 0)
-                    model_name = "Normal";
+                    field = "Normal";
                 else if (system_info.system_sta_log.write_protect == 1)
-                    model_name = "WP";
+                    field = "WP";
                 else if (system_info.system_sta_log.write_protect == 2)
-                    model_name = "Table Error";
-                rma_file_data = rma_file_data + model_name+", ";
+                    field = "Table Error";
+                rma_file_data = rma_file_data + field+", ";
                 if ((infoblock.good_card_mark & 0x01) == 0x01)
-                    model_name = "F1 : OK";
+                    field = "F1 : OK";
                 else
-                    model_name = "F1 : None";
+                    field = "F1 : None";
                 if ((infoblock.good_card_mark & 0x02) == 0x02)
-                    model_name += "  QC : OK";
+                    field += "  QC : OK";
                 else
-                    model_name += "  QC : None";
+                    field += "  QC : None";
                 // The Self Burn mask 0x05 needs both bit 0 and bit 2 set.
                 if ((infoblock.good_card_mark & 0x05) == 0x05)
-                    model_name += "  Self Burn : OK";
+                    field += "  Self Burn : OK";
                 else
-                    model_name += "  Self Burn : None";
+                    field += "  Self Burn : None";
                 if ((infoblock.good_card_mark & 0x10) == 0x10)
-                    model_name += "  F1 + Build Bad Table : OK";
-                rma_file_data = rma_file_data + model_name+", ";
+                    field += "  F1 + Build Bad Table : OK";
+                rma_file_data = rma_file_data + field+", ";
                 rma_file_data = rma_file_data+vendor_smart.c1.tot_eraly_bb_cnt.ToString()+", ";
                 rma_file_data = rma_file_data+(vendor_smart.c1.tot_later_bb_cnt).ToString()+", ";
                 rma_file_data = rma_file_data+(vendor_smart.c1.copy_ecc_err_cnt).ToString() + ", ";

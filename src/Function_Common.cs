@@ -154,7 +154,7 @@ namespace fae_tool
             int mode;
             int controller;
 
-            byte[] identify = new byte[4096];
+            byte[] system_info = new byte[4096];
             byte[] identify_5008 = new byte[512];
 
             //Send identify FW version
@@ -171,9 +171,9 @@ namespace fae_tool
             }
 
             //Send 5008 FW version
-            if (Command.Ahci_Dump_System_Info_5008(device, identify) == true)
+            if (Command.Ahci_Dump_System_Info_5008(device, system_info) == true)
             {
-                fw = Encoding.UTF8.GetString(identify, 410, 8);
+                fw = Encoding.UTF8.GetString(system_info, 410, 8);
                 Check_Running_Mode(fw, out mode, out controller);
                 if (controller != 0)
                 {
@@ -301,7 +301,7 @@ namespace fae_tool
             int controller;
 
 
-            byte[] identify = new byte[4096];
+            byte[] system_info = new byte[4096];
             byte[] identify_5008 = new byte[512];
 
             //Send identify FW version
@@ -316,9 +316,9 @@ namespace fae_tool
             }
 
             //Send 5008 FW version
-            if (Command.Ahci_Dump_System_Info_5008(device, identify) == true)
+            if (Command.Ahci_Dump_System_Info_5008(device, system_info) == true)
             {
-                fw = Encoding.UTF8.GetString(identify, 410, 8);
+                fw = Encoding.UTF8.GetString(system_info, 410, 8);
                 Check_Running_Mode(fw, out mode, out controller);
                 if (mode != 0)
                 {
@@ -669,7 +669,7 @@ namespace fae_tool
         public static void Scsi_Get_Smart_Standard(byte device, main_form form)
         {
             // Only reads SMART when the drive reports firmware mode (3).
-            byte[] identify = new byte[4096];
+            byte[] smart = new byte[4096];
             STANDARD_SMART standard_smart = new STANDARD_SMART();
             form.Update_Info("Check FW Mode");
             if (Scsi_Get_Running_Mode(device) != 3)
@@ -679,12 +679,12 @@ namespace fae_tool
             }
 
             form.Update_Info("Dump Standard SMART");
-            if (Command.Scsi_Get_Standard_Smart(device, identify) != 0)
+            if (Command.Scsi_Get_Standard_Smart(device, smart) != 0)
             {
                 form.Update_Info("Dump Standard SMART Fail");
                 return;
             }
-            standard_smart = Common.Byte_To_Struct<STANDARD_SMART>(identify);
+            standard_smart = Common.Byte_To_Struct<STANDARD_SMART>(smart);
             form.Update_Info("Decode SMART");
             DataGridView grid = form.Get_Grid();
             grid.Columns.Add("Id", "Id");
@@ -770,28 +770,28 @@ namespace fae_tool
         /// </summary>
         public static void Scsi_Get_Smart_K(byte device, main_form form)
         {
-            byte[] identify = new byte[4096];
+            byte[] smart = new byte[4096];
             STANDARD_SMART standard_smart = new STANDARD_SMART();
-            byte[] identify_5007 = new byte[4096];
+            byte[] vendor_smart = new byte[4096];
             VENDOR_SMART_5007 vendor_smart_5007 = new VENDOR_SMART_5007();
 
             form.Update_Info("Dump Standard SMART");
-            if (Command.Scsi_Get_Standard_Smart(device, identify) != 0)
+            if (Command.Scsi_Get_Standard_Smart(device, smart) != 0)
             {
                 form.Update_Info("Dump Standard SMART Fail");
                 return;
             }
-            standard_smart = Common.Byte_To_Struct<STANDARD_SMART>(identify);
+            standard_smart = Common.Byte_To_Struct<STANDARD_SMART>(smart);
 
             form.Update_Info("Dump Vendor SMART");
-            if (Command.Scsi_Get_Vendor_Smart(device, identify_5007) != 0)
+            if (Command.Scsi_Get_Vendor_Smart(device, vendor_smart) != 0)
             {
                 form.Update_Info("Dump Vendor SMART Fail");
                 return;
             }
 
 
-            vendor_smart_5007 = Common.Byte_To_Struct<VENDOR_SMART_5007>(identify_5007);
+            vendor_smart_5007 = Common.Byte_To_Struct<VENDOR_SMART_5007>(vendor_smart);
 
             form.Update_Info("Decode SMART");
             DataGridView grid = form.Get_Grid();
@@ -825,7 +825,7 @@ namespace fae_tool
         /// </summary>
         public static void Scsi_Device_Self_Test(byte device, byte self_test_code, main_form form)
         {
-            byte[] identify = new byte[564];
+            byte[] dst_log = new byte[564];
             DEVICE_SELF_TEST_LOG device_self_test_log = new DEVICE_SELF_TEST_LOG();
             form.Update_Info("Device Self Test");
             if (Command.Device_Self_Test(device, 3, self_test_code) != 0)
@@ -835,12 +835,12 @@ namespace fae_tool
             }
             while (true)
             {
-                if (Command.Get_Dst(device, 3, identify) != 0)
+                if (Command.Get_Dst(device, 3, dst_log) != 0)
                 {
                     form.Update_Info("Get DST Log Fail");
                     return;
                 }
-                device_self_test_log = Common.Byte_To_Struct<DEVICE_SELF_TEST_LOG>(identify);
+                device_self_test_log = Common.Byte_To_Struct<DEVICE_SELF_TEST_LOG>(dst_log);
                 if (device_self_test_log.current_completion == 0 && device_self_test_log.current_operation == 0)
                 {
                     form.Update_Info("Progress : 100 %");
@@ -996,17 +996,17 @@ namespace fae_tool
 
         public static void Security_Protocol_In(byte device, main_form form)
         {
-            byte[] identify = new byte[512];
+            byte[] security_data = new byte[512];
             form.Update_Info("get status");
             // 3 is the device interface value, the same as the SCSI path uses elsewhere. The 512
             // bytes returned are written as they are to sr.bin in the working directory.
-            if (Command.Get_Status_5012(device, 3, identify) != 0)
+            if (Command.Get_Status_5012(device, 3, security_data) != 0)
             {
                 form.Update_Info("Security Protocol In Fail");
                 return;
             }
             form.Update_Info("Save Security Protocol In Data to 'sr.bin'");
-            if (Common.Byte_To_File("sr.bin", identify) == false)
+            if (Common.Byte_To_File("sr.bin", security_data) == false)
             {
                 form.Update_Info("Save Security Protocol In Data Fail");
                 return;
@@ -1021,7 +1021,7 @@ namespace fae_tool
             byte[] smart = new byte[4096];
             byte[] identify = new byte[4096];
             byte[] namespace_data = new byte[4096];
-            byte[] identify_scsi = new byte[256];
+            byte[] capacity = new byte[256];
             STANDARD_SMART standard_smart = new STANDARD_SMART();
             ADMIN_IDENTIFY_CONTROLLER controller_identify = new ADMIN_IDENTIFY_CONTROLLER();
             ADMIN_IDENTIFY_NAMESPACE name_space = new ADMIN_IDENTIFY_NAMESPACE();
@@ -1072,15 +1072,15 @@ namespace fae_tool
                     return;
                 }
                 //Get capacity
-                if (Command.SCSI_READ_CAPACITY(device, identify_scsi) != 0)
+                if (Command.SCSI_READ_CAPACITY(device, capacity) != 0)
                 {
                     MessageBox.Show("Identify Fail");
                     return;
                 }
                 // READ CAPACITY data is big-endian, so both 32-bit fields are byte-swapped before
                 // use: the block count at offset 0 and the block length at offset 4.
-                UInt32 get_capacity = Common.Endian_Swap(BitConverter.ToUInt32(identify_scsi, 0));
-                UInt32 block_size = Common.Endian_Swap(BitConverter.ToUInt32(identify_scsi, 4));
+                UInt32 get_capacity = Common.Endian_Swap(BitConverter.ToUInt32(capacity, 0));
+                UInt32 block_size = Common.Endian_Swap(BitConverter.ToUInt32(capacity, 4));
                 // Integer arithmetic truncates at each step. Dividing the block count by 1024*1024
                 // before multiplying by the block size keeps the 32-bit product in range, but up
                 // to about a MiB of blocks is lost. For example, 976773168 blocks / 1048576 = 931,
@@ -1125,12 +1125,12 @@ namespace fae_tool
         /// </summary>
         public static void Get_Smart(byte device, int controller, int device_interface, main_form form)
         {
-            byte[] identify = new byte[4096];
+            byte[] smart = new byte[4096];
             STANDARD_SMART standard_smart = new STANDARD_SMART();
 
             if (device_interface == 0)
             {
-                if (Command.Get_Standard_Smart(device, device_interface, identify) != 0)
+                if (Command.Get_Standard_Smart(device, device_interface, smart) != 0)
                 {
                     MessageBox.Show("Get SMART Fail");
                     return;
@@ -1138,7 +1138,7 @@ namespace fae_tool
             }
             else if (device_interface == 3)
             {
-                if (Command.Scsi_Get_Standard_Smart(device, identify) != 0)
+                if (Command.Scsi_Get_Standard_Smart(device, smart) != 0)
                 {
                     MessageBox.Show("Get SMART Fail");
                     return;
@@ -1150,7 +1150,7 @@ namespace fae_tool
                 return;
             }
 
-            standard_smart = Common.Byte_To_Struct<STANDARD_SMART>(identify);
+            standard_smart = Common.Byte_To_Struct<STANDARD_SMART>(smart);
             DataGridView grid = form.Get_Smart_Grid();
             grid.Columns.Add("Id", "Id");
             grid.Columns.Add("Description", "Description");
