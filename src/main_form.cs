@@ -28,7 +28,7 @@ partial class main_form : Form
     }
 
     /// <summary>
-    /// One menu item per job, in the groups of DESIGN.md's job list. d is the selected drive's
+    /// One menu item per job, grouped by menu. d is the selected drive's
     /// address; controller and device_interface are set before the job runs.
     /// </summary>
     void Build_Menus()
